@@ -73,7 +73,7 @@ namespace PritaLia
                 {
                     // A connection that reports no device or type NONE is closed straight away
                     // instead of being shown.
-                    if (device == null || device.DType == DeviceType.NONE)
+                    if (device == null || device.DType == DeviceType.Unknown)
                     {
                         _AppServer.Dispose();
                         return;
@@ -120,7 +120,7 @@ namespace PritaLia
                     SetControlReadWriteStatus(false);
                     SetStatus(PritaLia.Properties.Resources.l_012);
 
-                    if (code == ErrorCode.Normal && config != null)
+                    if (code == ErrorCode.OK && config != null)
                     {
                         // The view moves to advanced settings only from the device-info page, so a
                         // read started from another page keeps the user where they are.
@@ -161,7 +161,7 @@ namespace PritaLia
                     SetControlReadWriteStatus(false);
                     SetStatus(PritaLia.Properties.Resources.l_012);
 
-                    if (code == ErrorCode.Normal)
+                    if (code == ErrorCode.OK)
                     {
                         if (_Config != null)
                         {
@@ -332,10 +332,7 @@ namespace PritaLia
                                 SaveFileDialog sfd = new SaveFileDialog();
                                 sfd.Title = "Save File";//对话框标题
                                 sfd.Filter = "File（.csv）|*.csv|All File|*.*";//文件扩展名
-                                // The "hh" format gives a 12-hour clock with no AM/PM, so exports
-                                // made twelve hours apart on the same day can get the same default
-                                // name.
-                                sfd.FileName = "Log_" + _Config.DeviceID + "_" + DateTime.Now.ToString("yyyyMMdd_hhmmss") + ".csv";//默认文件名
+                                sfd.FileName = "Log_" + _Config.DeviceID + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".csv";//默认文件名
                                 if (sfd.ShowDialog() == true)
                                 {
                                     // The writer uses the StreamWriter default encoding. It is
@@ -640,7 +637,7 @@ namespace PritaLia
         #region 控件--设备类型
         public void SetControlDeviceType(DeviceType deviceType, LoRaWanType loRaWanType)
         {
-            if (deviceType == DeviceType.NONE)
+            if (deviceType == DeviceType.Unknown)
             {
                 imgDeviceType.Source = new BitmapImage(new Uri("pack://application:,,,/Resources/Images/Device/NoDevice.png", UriKind.Absolute));
             }
@@ -729,7 +726,7 @@ namespace PritaLia
                 layout17_A.Visibility = Visibility.Visible;
             }
 
-            if (loRaWanType != LoRaWanType.NONE)
+            if (loRaWanType != LoRaWanType.None)
             {
                 layout_APPEUI.Visibility = Visibility.Visible;
                 layout_APPKEY.Visibility = Visibility.Visible;
@@ -911,7 +908,7 @@ namespace PritaLia
                     this.txt_42_CalibrationA.Text = config.ACalibration.ToString();  
                 }
 
-                if (config.LoRaWan != LoRaWanType.NONE)
+                if (config.LoRaWan != LoRaWanType.None)
                 {
                     this.txt_11_APPEUI.Text = config.AppEUI;
                     this.txt_12_APPKEY.Text = config.AppKey;
@@ -1037,7 +1034,7 @@ namespace PritaLia
                 config.VCalibration = txt_42_CalibrationV.Text.ToDouble();
                 config.ACalibration = txt_42_CalibrationA.Text.ToDouble();
                
-                if (config.LoRaWan != LoRaWanType.NONE)
+                if (config.LoRaWan != LoRaWanType.None)
                 {
                     config.AppEUI = txt_11_APPEUI.Text;
                     config.AppKey = txt_12_APPKEY.Text;
@@ -1275,7 +1272,7 @@ namespace PritaLia
                     }
                 }
 
-                if (config.LoRaWan != LoRaWanType.NONE)
+                if (config.LoRaWan != LoRaWanType.None)
                 {
                     // The key fields are upper-cased before matching, so lower-case hex is
                     // accepted; the AppEUI must be 16 hex digits and the AppKey 32, which matches
