@@ -71,7 +71,7 @@ namespace PritaLia
 
                 this.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    // A connection that reports no device or type NONE is closed straight away
+                    // A connection that reports no device or type Unknown is closed straight away
                     // instead of being shown.
                     if (device == null || device.DType == DeviceType.Unknown)
                     {

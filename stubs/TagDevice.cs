@@ -79,6 +79,9 @@ namespace PritaLia.Stubs
         private List<byte> _frame = new List<byte>();
         private MemoryStream _image;
 
+        // Clock fields of the last *04 or *06.
+        private string _clock;
+
         /// <summary>
         /// The slave end, for AppServer.PortName.
         /// </summary>
@@ -92,11 +95,6 @@ namespace PritaLia.Stubs
         /// The last image received by the boot loader, cut to the size its block 0 gave.
         /// </summary>
         public byte[] Firmware { get; private set; }
-
-        /// <summary>
-        /// Clock fields of the last *04 or *06.
-        /// </summary>
-        public string Clock { get; private set; }
 
         /// <param name="type">The Type that #SystemInfo reports, such as "TAG08B_V1_EU868_A".</param>
         /// <param name="records">The record lines its flash holds.</param>
@@ -338,7 +336,7 @@ namespace PritaLia.Stubs
                 {
                     return false;
                 }
-                Clock = string.Join(",", fields);
+                _clock = string.Join(",", fields);
                 return true;
             }
             if (!_values.ContainsKey(code))
