@@ -318,34 +318,30 @@ namespace PritaLia
         /// </summary>
         public void Dfu(string path)
         {
-            Task task = new Task(() =>
+            Run((deviceService) =>
             {
-                IsReadWrite = true;
                 int status = 0;
-                SerialPort serialPort = null;
                 try
                 {
-                    if (IsConnected && File.Exists(path))
+                    if (deviceService != null && File.Exists(path))
                     {
                         byte[] image = File.ReadAllBytes(path);
 
                         // The command connection is released so that the port can carry the transfer.
-                        DeviceService deviceService = _DeviceService;
                         _DeviceService = null;
-                        if (deviceService != null)
-                        {
-                            deviceService.Dispose();
-                        }
+                        deviceService.Dispose();
 
                         _logUtil.Info("Dfu", path + "(" + image.Length + ")");
-                        serialPort = new SerialPort(_ComName, BaudRate);
-                        serialPort.ReadTimeout = 1000;
-                        serialPort.WriteTimeout = 1000;
-                        serialPort.Open();
-
-                        if (SendYmodem(serialPort, Path.GetFileName(path), image))
+                        using (SerialPort serialPort = new SerialPort(_ComName, BaudRate))
                         {
-                            status = 2;
+                            serialPort.ReadTimeout = 1000;
+                            serialPort.WriteTimeout = 1000;
+                            serialPort.Open();
+
+                            if (SendYmodem(serialPort, Path.GetFileName(path), image))
+                            {
+                                status = 2;
+                            }
                         }
                     }
                 }
@@ -353,18 +349,6 @@ namespace PritaLia
                 {
                     _logUtil.Error(MethodBase.GetCurrentMethod().Name, ex.Message);
                 }
-                try
-                {
-                    if (serialPort != null)
-                    {
-                        serialPort.Close();
-                    }
-                }
-                catch (Exception ex)
-                {
-                    _logUtil.Error(MethodBase.GetCurrentMethod().Name, ex.Message);
-                }
-                IsReadWrite = false;
                 _logUtil.Info("Dfu", "status " + status);
 
                 if (OnSetDfu != null)
@@ -372,7 +356,6 @@ namespace PritaLia
                     OnSetDfu(status);
                 }
             });
-            task.Start();
         }
 
         private const byte SOH = 0x01;
