@@ -336,17 +336,19 @@ namespace PritaLia
                                 if (sfd.ShowDialog() == true)
                                 {
                                     // The writer uses the StreamWriter default encoding. It is
-                                    // closed only when the write succeeds; if an exception is
-                                    // thrown, the catch logs it and the file handle is left open
-                                    // until finalization.
+                                    // closed whether or not the write succeeds.
                                     StreamWriter sw = new StreamWriter(sfd.FileName);
-
-                                    lock (this)
+                                    try
                                     {
-                                        sw.Write(str_txt);
+                                        lock (this)
+                                        {
+                                            sw.Write(str_txt);
+                                        }
                                     }
-
-                                    sw.Close();
+                                    finally
+                                    {
+                                        sw.Close();
+                                    }
                                 }
                             }
                         }

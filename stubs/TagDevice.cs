@@ -92,6 +92,11 @@ namespace PritaLia.Stubs
         public bool IsDebugging { get; private set; }
 
         /// <summary>
+        /// A *nn code that it answers with ERROR, as a device does with a value it does not take.
+        /// </summary>
+        public string Refuse { get; set; }
+
+        /// <summary>
         /// The last image received by the boot loader, cut to the size its block 0 gave.
         /// </summary>
         public byte[] Firmware { get; private set; }
@@ -330,6 +335,10 @@ namespace PritaLia.Stubs
         /// </summary>
         private bool Store(string code, string[] fields)
         {
+            if (code == Refuse)
+            {
+                return false;
+            }
             if (code == "04" || code == "06")
             {
                 if (fields.Length != 6)

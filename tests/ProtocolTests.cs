@@ -35,6 +35,12 @@ namespace PritaLia.Tests
                 // The lines are split on Environment.NewLine's characters, so on Linux the CR stays.
                 Assert.Equal("Per: 60", Assert.Single(lines).TrimEnd('\r'));
                 Assert.False(helper.GetCMDStatus("CMD", "@CMD,D502,ERROR#", out status, out lines));
+
+                // The text of a command that timed out does not lead the next reply.
+                helper.TimeOut = 1000;
+                Assert.Null(helper.ExecutCMD("Debug", "#D502", true));
+                reply = helper.ExecutCMD("SystemInfo", "#SystemInfo", true);
+                Assert.True(helper.GetCMDStatus("SystemInfo", reply, out status, out param));
                 helper.Dispose();
             }
         }
@@ -63,7 +69,7 @@ namespace PritaLia.Tests
             Assert.Equal(new[] { new byte[] { 0x40, 0x00, 0x03, 0x01, 0x02, 0x03 } }, frames);
             Assert.Equal(new[] { new byte[] { 0x40, 0x00, 0x01, 0x09 } }, filter.Analysis(new byte[] { 0x01, 0x09 }));
 
-            // A length past MaxPackageLength drops the input.
+            // A header past MaxPackageLength is skipped.
             Assert.Empty(filter.Analysis(new byte[] { 0x40, 0x04, 0x00, 0x01 }));
             Assert.Empty(filter.Analysis(new byte[] { 0x02 }));
         }

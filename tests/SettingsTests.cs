@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using PritaLia.Model;
 using PritaLia.Stubs;
 using Xunit;
@@ -62,6 +63,10 @@ namespace PritaLia.Tests
         {
             using (TagDevice device = new TagDevice(_type, "V1.0", "861234567890123"))
             {
+                // A PC whose regional settings write decimals with a comma.
+                CultureInfo comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+                comma.NumberFormat.NumberDecimalSeparator = ",";
+                CultureInfo.CurrentCulture = comma;
                 AppServer server = Drive.Connect(device);
                 DeviceConfig config;
                 Assert.Equal(ErrorCode.OK, Drive.Read(server, out config));
@@ -118,6 +123,19 @@ namespace PritaLia.Tests
         public Tag09Settings() : base("TAG09_V1_None_A", c => new object[] { c.HeartbeatInterval, c.IsOpenTempRH, c.HT, c.LT,
             c.TempRhInterval, c.BuzzerTime, c.TempCalibration, c.SensorTypeT1 })
         {
+        }
+
+        [Fact]
+        public void RefusedCalibrationFailsTheSave()
+        {
+            using (TagDevice device = new TagDevice("TAG09_V1_None_A", "V1.0", "861234567890123") { Refuse = "42" })
+            {
+                AppServer server = Drive.Connect(device);
+                DeviceConfig config;
+                Assert.Equal(ErrorCode.OK, Drive.Read(server, out config));
+                Assert.Equal(ErrorCode.Error, Drive.Save(server, config));
+                server.Dispose();
+            }
         }
     }
 

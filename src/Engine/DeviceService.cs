@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using PritaLia.Common;
 using PritaLia.Model;
@@ -101,10 +102,11 @@ namespace PritaLia.Engine
 
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logUtil.Error(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message);
             }
-            // Any exception ends here as false, with nothing logged.
+            // Any exception is logged and ends here as false.
             return false;
         }
 
@@ -155,8 +157,9 @@ namespace PritaLia.Engine
 
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logUtil.Error(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message);
             }
             return false;
         }
@@ -202,10 +205,9 @@ namespace PritaLia.Engine
                                 {
                                     _Device.DType = DeviceType.Unknown;
                                 }
-
                                 // Both sides are upper-cased, so the match ignores case: "tag07",
                                 // "TAG07" and "Tag07" all give TAG07.
-                                if (types[0].ToUpper() == "tag07".ToUpper())
+                                else if (types[0].ToUpper() == "tag07".ToUpper())
                                 {
                                     _Device.DType = DeviceType.TAG07;
                                 }
@@ -247,15 +249,15 @@ namespace PritaLia.Engine
                                 // None, the readers skip the channel, EUI and AppKey queries, and
                                 // the writers use the "*06" clock form.
                                 _Device.LoRaWan = LoRaWanType.None;
-                                if (types[2].ToUpper() == "CN470".ToUpper())
+                                if (types.Length == 4 && types[2].ToUpper() == "CN470".ToUpper())
                                 {
                                     _Device.LoRaWan = LoRaWanType.CN470;
                                 }
-                                else if (types[2].ToUpper() == "EU868".ToUpper())
+                                else if (types.Length == 4 && types[2].ToUpper() == "EU868".ToUpper())
                                 {
                                     _Device.LoRaWan = LoRaWanType.EU868;
                                 }
-                                else if (types[2].ToUpper() == "US915".ToUpper())
+                                else if (types.Length == 4 && types[2].ToUpper() == "US915".ToUpper())
                                 {
                                     _Device.LoRaWan = LoRaWanType.US915;
                                 }
@@ -1018,10 +1020,10 @@ namespace PritaLia.Engine
                     // Positive values get an explicit "+", and zero and negative values get none.
                     // So 1.5 gives "*42,1,+1.5,0#", -0.5 gives "*42,1,-0.5,0#" and 0 gives
                     // "*42,1,0,0#". The humidity field is always 0 for this model. The double is
-                    // formatted with the current culture, so the decimal separator follows the
-                    // PC's regional settings.
+                    // formatted with the invariant culture, so the decimal separator is always ".".
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*42,1,"
-                        + (deviceConfig.TempCalibration > 0 ? "+" + deviceConfig.TempCalibration : deviceConfig.TempCalibration + "") + ",0#");
+                        + (deviceConfig.TempCalibration > 0 ? "+" + deviceConfig.TempCalibration.ToString(CultureInfo.InvariantCulture)
+                            : deviceConfig.TempCalibration.ToString(CultureInfo.InvariantCulture)) + ",0#");
                 }
                 if (!string.IsNullOrEmpty(cmdVal))
                 {
@@ -1049,13 +1051,14 @@ namespace PritaLia.Engine
                     #region "设置为NONE系统时间"
                     ret = false;
                     cmdKey = "CMD";
+                    DateTime now = DateTime.UtcNow;
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*06,"
-                        + DateTime.UtcNow.ToString("yy") + ","
-                        + DateTime.UtcNow.ToString("MM") + ","
-                        + DateTime.UtcNow.ToString("dd") + ","
-                        + DateTime.UtcNow.ToString("HH") + ","
-                        + DateTime.UtcNow.ToString("mm") + ","
-                        + DateTime.UtcNow.ToString("ss") + "#");
+                        + now.ToString("yy") + ","
+                        + now.ToString("MM") + ","
+                        + now.ToString("dd") + ","
+                        + now.ToString("HH") + ","
+                        + now.ToString("mm") + ","
+                        + now.ToString("ss") + "#");
                     if (!string.IsNullOrEmpty(cmdVal))
                     {
                         string[] retDataLine = null;
@@ -1078,13 +1081,14 @@ namespace PritaLia.Engine
                     #region "设置为其他系统时间"
                     ret = false;
                     cmdKey = "CMD";
+                    DateTime now = DateTime.UtcNow;
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*04,"
-                        + DateTime.UtcNow.ToString("yyyy") + ","
-                        + DateTime.UtcNow.ToString("MM") + ","
-                        + DateTime.UtcNow.ToString("dd") + ","
-                        + DateTime.UtcNow.ToString("HH") + ","
-                        + DateTime.UtcNow.ToString("mm") + ","
-                        + DateTime.UtcNow.ToString("ss") + "#");
+                        + now.ToString("yyyy") + ","
+                        + now.ToString("MM") + ","
+                        + now.ToString("dd") + ","
+                        + now.ToString("HH") + ","
+                        + now.ToString("mm") + ","
+                        + now.ToString("ss") + "#");
                     if (!string.IsNullOrEmpty(cmdVal))
                     {
                         string[] retDataLine = null;
@@ -1538,8 +1542,10 @@ namespace PritaLia.Engine
                 else
                 {
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*42,1,"
-                        + (deviceConfig.TempCalibration > 0 ? "+" + deviceConfig.TempCalibration : deviceConfig.TempCalibration + "") + ","
-                        + (deviceConfig.HumidityCalibration > 0 ? "+" + deviceConfig.HumidityCalibration : deviceConfig.HumidityCalibration + "") + "#");
+                        + (deviceConfig.TempCalibration > 0 ? "+" + deviceConfig.TempCalibration.ToString(CultureInfo.InvariantCulture)
+                            : deviceConfig.TempCalibration.ToString(CultureInfo.InvariantCulture)) + ","
+                        + (deviceConfig.HumidityCalibration > 0 ? "+" + deviceConfig.HumidityCalibration.ToString(CultureInfo.InvariantCulture)
+                            : deviceConfig.HumidityCalibration.ToString(CultureInfo.InvariantCulture)) + "#");
                 }
                 if (!string.IsNullOrEmpty(cmdVal))
                 {
@@ -1564,13 +1570,14 @@ namespace PritaLia.Engine
                     ret = false;
                     cmdKey = "CMD";
                     // Without a band, the clock is sent as "*06" with a two-digit UTC year.
+                    DateTime now = DateTime.UtcNow;
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*06,"
-                        + DateTime.UtcNow.ToString("yy") + ","
-                        + DateTime.UtcNow.ToString("MM") + ","
-                        + DateTime.UtcNow.ToString("dd") + ","
-                        + DateTime.UtcNow.ToString("HH") + ","
-                        + DateTime.UtcNow.ToString("mm") + ","
-                        + DateTime.UtcNow.ToString("ss") + "#");
+                        + now.ToString("yy") + ","
+                        + now.ToString("MM") + ","
+                        + now.ToString("dd") + ","
+                        + now.ToString("HH") + ","
+                        + now.ToString("mm") + ","
+                        + now.ToString("ss") + "#");
                     if (!string.IsNullOrEmpty(cmdVal))
                     {
                         string[] retDataLine = null;
@@ -1594,13 +1601,14 @@ namespace PritaLia.Engine
                     ret = false;
                     cmdKey = "CMD";
                     // With a band, the clock is sent as "*04" with a four-digit UTC year.
+                    DateTime now = DateTime.UtcNow;
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*04,"
-                        + DateTime.UtcNow.ToString("yyyy") + ","
-                        + DateTime.UtcNow.ToString("MM") + ","
-                        + DateTime.UtcNow.ToString("dd") + ","
-                        + DateTime.UtcNow.ToString("HH") + ","
-                        + DateTime.UtcNow.ToString("mm") + ","
-                        + DateTime.UtcNow.ToString("ss") + "#");
+                        + now.ToString("yyyy") + ","
+                        + now.ToString("MM") + ","
+                        + now.ToString("dd") + ","
+                        + now.ToString("HH") + ","
+                        + now.ToString("mm") + ","
+                        + now.ToString("ss") + "#");
                     if (!string.IsNullOrEmpty(cmdVal))
                     {
                         string[] retDataLine = null;
@@ -2096,9 +2104,9 @@ namespace PritaLia.Engine
                 ret = false;
                 cmdKey = "CMD";
                 // Four fields: the switch as 1 or 0, then high, low and interval. For example,
-                // enabled, 50, -10 and 60 give "*03,1,50,-10,60#". The doubles follow the current
-                // culture's decimal separator.
-                cmdVal = Helper.TryExecutCMD(cmdKey, string.Format("*03,{0},{1},{2},{3}#",
+                // enabled, 50, -10 and 60 give "*03,1,50,-10,60#". The doubles are written with
+                // the invariant culture's "." separator.
+                cmdVal = Helper.TryExecutCMD(cmdKey, string.Format(CultureInfo.InvariantCulture, "*03,{0},{1},{2},{3}#",
                     deviceConfig.IsOpenTempRH == true ? 1 : 0,
                     deviceConfig.HT,
                     deviceConfig.LT,
@@ -2154,7 +2162,8 @@ namespace PritaLia.Engine
                 {
                     // The humidity field is fixed at 0, as for TAG07.
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*42,1,"
-                        + (deviceConfig.TempCalibration > 0 ? "+" + deviceConfig.TempCalibration : deviceConfig.TempCalibration + "") + ",0#");
+                        + (deviceConfig.TempCalibration > 0 ? "+" + deviceConfig.TempCalibration.ToString(CultureInfo.InvariantCulture)
+                            : deviceConfig.TempCalibration.ToString(CultureInfo.InvariantCulture)) + ",0#");
                 }
                 if (!string.IsNullOrEmpty(cmdVal))
                 {
@@ -2178,13 +2187,14 @@ namespace PritaLia.Engine
                     #region "设置为NONE系统时间"
                     ret = false;
                     cmdKey = "CMD";
+                    DateTime now = DateTime.UtcNow;
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*06,"
-                        + DateTime.UtcNow.ToString("yy") + ","
-                        + DateTime.UtcNow.ToString("MM") + ","
-                        + DateTime.UtcNow.ToString("dd") + ","
-                        + DateTime.UtcNow.ToString("HH") + ","
-                        + DateTime.UtcNow.ToString("mm") + ","
-                        + DateTime.UtcNow.ToString("ss") + "#");
+                        + now.ToString("yy") + ","
+                        + now.ToString("MM") + ","
+                        + now.ToString("dd") + ","
+                        + now.ToString("HH") + ","
+                        + now.ToString("mm") + ","
+                        + now.ToString("ss") + "#");
                     if (!string.IsNullOrEmpty(cmdVal))
                     {
                         string[] retDataLine = null;
@@ -2207,13 +2217,14 @@ namespace PritaLia.Engine
                     #region "设置为其他系统时间"
                     ret = false;
                     cmdKey = "CMD";
+                    DateTime now = DateTime.UtcNow;
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*04,"
-                        + DateTime.UtcNow.ToString("yyyy") + ","
-                        + DateTime.UtcNow.ToString("MM") + ","
-                        + DateTime.UtcNow.ToString("dd") + ","
-                        + DateTime.UtcNow.ToString("HH") + ","
-                        + DateTime.UtcNow.ToString("mm") + ","
-                        + DateTime.UtcNow.ToString("ss") + "#");
+                        + now.ToString("yyyy") + ","
+                        + now.ToString("MM") + ","
+                        + now.ToString("dd") + ","
+                        + now.ToString("HH") + ","
+                        + now.ToString("mm") + ","
+                        + now.ToString("ss") + "#");
                     if (!string.IsNullOrEmpty(cmdVal))
                     {
                         string[] retDataLine = null;
@@ -2714,7 +2725,7 @@ namespace PritaLia.Engine
                 cmdKey = "CMD";
                 // Six fields in this order: switch, HT, LT, HH, LH, interval. For example,
                 // "*03,1,50,-10,90,20,60#".
-                cmdVal = Helper.TryExecutCMD(cmdKey, string.Format("*03,{0},{1},{2},{3},{4},{5}#",
+                cmdVal = Helper.TryExecutCMD(cmdKey, string.Format(CultureInfo.InvariantCulture, "*03,{0},{1},{2},{3},{4},{5}#",
                     deviceConfig.IsOpenTempRH == true ? 1 : 0,
                     deviceConfig.HT,
                     deviceConfig.LT,
@@ -2772,8 +2783,10 @@ namespace PritaLia.Engine
                     // HumidityCalibration is signed the same way: 2 becomes "+2" and -2 stays
                     // "-2".
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*42,1,"
-                        + (deviceConfig.TempCalibration > 0 ? "+" + deviceConfig.TempCalibration : deviceConfig.TempCalibration + "") + ","
-                        + (deviceConfig.HumidityCalibration > 0 ? "+" + deviceConfig.HumidityCalibration : deviceConfig.HumidityCalibration + "") + "#");
+                        + (deviceConfig.TempCalibration > 0 ? "+" + deviceConfig.TempCalibration.ToString(CultureInfo.InvariantCulture)
+                            : deviceConfig.TempCalibration.ToString(CultureInfo.InvariantCulture)) + ","
+                        + (deviceConfig.HumidityCalibration > 0 ? "+" + deviceConfig.HumidityCalibration.ToString(CultureInfo.InvariantCulture)
+                            : deviceConfig.HumidityCalibration.ToString(CultureInfo.InvariantCulture)) + "#");
                 }
                 if (!string.IsNullOrEmpty(cmdVal))
                 {
@@ -2797,13 +2810,14 @@ namespace PritaLia.Engine
                     #region "设置为NONE系统时间"
                     ret = false;
                     cmdKey = "CMD";
+                    DateTime now = DateTime.UtcNow;
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*06,"
-                        + DateTime.UtcNow.ToString("yy") + ","
-                        + DateTime.UtcNow.ToString("MM") + ","
-                        + DateTime.UtcNow.ToString("dd") + ","
-                        + DateTime.UtcNow.ToString("HH") + ","
-                        + DateTime.UtcNow.ToString("mm") + ","
-                        + DateTime.UtcNow.ToString("ss") + "#");
+                        + now.ToString("yy") + ","
+                        + now.ToString("MM") + ","
+                        + now.ToString("dd") + ","
+                        + now.ToString("HH") + ","
+                        + now.ToString("mm") + ","
+                        + now.ToString("ss") + "#");
                     if (!string.IsNullOrEmpty(cmdVal))
                     {
                         string[] retDataLine = null;
@@ -2826,13 +2840,14 @@ namespace PritaLia.Engine
                     #region "设置为其他系统时间"
                     ret = false;
                     cmdKey = "CMD";
+                    DateTime now = DateTime.UtcNow;
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*04,"
-                        + DateTime.UtcNow.ToString("yyyy") + ","
-                        + DateTime.UtcNow.ToString("MM") + ","
-                        + DateTime.UtcNow.ToString("dd") + ","
-                        + DateTime.UtcNow.ToString("HH") + ","
-                        + DateTime.UtcNow.ToString("mm") + ","
-                        + DateTime.UtcNow.ToString("ss") + "#");
+                        + now.ToString("yyyy") + ","
+                        + now.ToString("MM") + ","
+                        + now.ToString("dd") + ","
+                        + now.ToString("HH") + ","
+                        + now.ToString("mm") + ","
+                        + now.ToString("ss") + "#");
                     if (!string.IsNullOrEmpty(cmdVal))
                     {
                         string[] retDataLine = null;
@@ -3183,6 +3198,10 @@ namespace PritaLia.Engine
                         ret = true;
                     }
                 }
+                if (!ret)
+                {
+                    return null;
+                }
                 #endregion
 
                 return deviceConfig;
@@ -3231,7 +3250,7 @@ namespace PritaLia.Engine
                 ret = false;
                 cmdKey = "CMD";
                 // Four fields in this order: switch, HT, LT, interval.
-                cmdVal = Helper.TryExecutCMD(cmdKey, string.Format("*03,{0},{1},{2},{3}#",
+                cmdVal = Helper.TryExecutCMD(cmdKey, string.Format(CultureInfo.InvariantCulture, "*03,{0},{1},{2},{3}#",
                     deviceConfig.IsOpenTempRH == true ? 1 : 0,
                     deviceConfig.HT,
                     deviceConfig.LT,
@@ -3286,7 +3305,8 @@ namespace PritaLia.Engine
                 else
                 {
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*42,1,"
-                        + (deviceConfig.TempCalibration > 0 ? "+" + deviceConfig.TempCalibration : deviceConfig.TempCalibration + "") + ",0#");
+                        + (deviceConfig.TempCalibration > 0 ? "+" + deviceConfig.TempCalibration.ToString(CultureInfo.InvariantCulture)
+                            : deviceConfig.TempCalibration.ToString(CultureInfo.InvariantCulture)) + ",0#");
                 }
                 if (!string.IsNullOrEmpty(cmdVal))
                 {
@@ -3296,6 +3316,10 @@ namespace PritaLia.Engine
                     {
                         ret = true;
                     }
+                }
+                if (!ret)
+                {
+                    return false;
                 }
                 #endregion
 
@@ -3326,13 +3350,14 @@ namespace PritaLia.Engine
                 cmdKey = "CMD";
                 // This model always uses the "*06" clock form with a two-digit UTC year, whatever
                 // LoRaWan holds.
+                DateTime now = DateTime.UtcNow;
                 cmdVal = Helper.TryExecutCMD(cmdKey, "*06,"
-                    + DateTime.UtcNow.ToString("yy") + ","
-                    + DateTime.UtcNow.ToString("MM") + ","
-                    + DateTime.UtcNow.ToString("dd") + ","
-                    + DateTime.UtcNow.ToString("HH") + ","
-                    + DateTime.UtcNow.ToString("mm") + ","
-                    + DateTime.UtcNow.ToString("ss") + "#");
+                    + now.ToString("yy") + ","
+                    + now.ToString("MM") + ","
+                    + now.ToString("dd") + ","
+                    + now.ToString("HH") + ","
+                    + now.ToString("mm") + ","
+                    + now.ToString("ss") + "#");
                 if (!string.IsNullOrEmpty(cmdVal))
                 {
                     string[] retDataLine = null;
@@ -3766,7 +3791,7 @@ namespace PritaLia.Engine
                 cmdKey = "CMD";
                 // Six fields in this order: switch, HV, LV, HA, LA, interval. For example,
                 // "*03,1,10,0,20,4,60#".
-                cmdVal = Helper.TryExecutCMD(cmdKey, string.Format("*03,{0},{1},{2},{3},{4},{5}#",
+                cmdVal = Helper.TryExecutCMD(cmdKey, string.Format(CultureInfo.InvariantCulture, "*03,{0},{1},{2},{3},{4},{5}#",
                     deviceConfig.IsOpenAV == true ? 1 : 0,
                     deviceConfig.HV,
                     deviceConfig.LV,
@@ -3825,8 +3850,10 @@ namespace PritaLia.Engine
                 {
                     // Positive values get "+", and zero and negative values do not.
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*42,1,"
-                        + (deviceConfig.VCalibration > 0 ? "+" + deviceConfig.VCalibration : deviceConfig.VCalibration + "") + ","
-                        + (deviceConfig.ACalibration > 0 ? "+" + deviceConfig.ACalibration : deviceConfig.ACalibration + "") + "#");
+                        + (deviceConfig.VCalibration > 0 ? "+" + deviceConfig.VCalibration.ToString(CultureInfo.InvariantCulture)
+                            : deviceConfig.VCalibration.ToString(CultureInfo.InvariantCulture)) + ","
+                        + (deviceConfig.ACalibration > 0 ? "+" + deviceConfig.ACalibration.ToString(CultureInfo.InvariantCulture)
+                            : deviceConfig.ACalibration.ToString(CultureInfo.InvariantCulture)) + "#");
                 }
                 if (!string.IsNullOrEmpty(cmdVal))
                 {
@@ -3851,13 +3878,14 @@ namespace PritaLia.Engine
                     ret = false;
                     cmdKey = "CMD";
                     // Without a band, the clock is sent as "*06" with a two-digit UTC year.
+                    DateTime now = DateTime.UtcNow;
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*06,"
-                        + DateTime.UtcNow.ToString("yy") + ","
-                        + DateTime.UtcNow.ToString("MM") + ","
-                        + DateTime.UtcNow.ToString("dd") + ","
-                        + DateTime.UtcNow.ToString("HH") + ","
-                        + DateTime.UtcNow.ToString("mm") + ","
-                        + DateTime.UtcNow.ToString("ss") + "#");
+                        + now.ToString("yy") + ","
+                        + now.ToString("MM") + ","
+                        + now.ToString("dd") + ","
+                        + now.ToString("HH") + ","
+                        + now.ToString("mm") + ","
+                        + now.ToString("ss") + "#");
                     if (!string.IsNullOrEmpty(cmdVal))
                     {
                         string[] retDataLine = null;
@@ -3882,13 +3910,14 @@ namespace PritaLia.Engine
                     cmdKey = "CMD";
                     // With a band, the clock is sent as "*04" with a four-digit UTC year, followed
                     // by the key and channel writes.
+                    DateTime now = DateTime.UtcNow;
                     cmdVal = Helper.TryExecutCMD(cmdKey, "*04,"
-                        + DateTime.UtcNow.ToString("yyyy") + ","
-                        + DateTime.UtcNow.ToString("MM") + ","
-                        + DateTime.UtcNow.ToString("dd") + ","
-                        + DateTime.UtcNow.ToString("HH") + ","
-                        + DateTime.UtcNow.ToString("mm") + ","
-                        + DateTime.UtcNow.ToString("ss") + "#");
+                        + now.ToString("yyyy") + ","
+                        + now.ToString("MM") + ","
+                        + now.ToString("dd") + ","
+                        + now.ToString("HH") + ","
+                        + now.ToString("mm") + ","
+                        + now.ToString("ss") + "#");
                     if (!string.IsNullOrEmpty(cmdVal))
                     {
                         string[] retDataLine = null;

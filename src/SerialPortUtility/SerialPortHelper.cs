@@ -133,6 +133,12 @@ namespace PritaLia.SerialPortUtility
                             {
                                 if (IsExecuting)
                                 {
+                                    // Text left from a command that timed out is dropped.
+                                    if (_isNewCmd)
+                                    {
+                                        msg.Clear();
+                                        _isNewCmd = false;
+                                    }
                                     msg.Append(str);
                                     // Completion needs both the "@"+CmdType marker and a later "#"
                                     // inside this one chunk. Earlier chunks already in msg become
@@ -147,8 +153,8 @@ namespace PritaLia.SerialPortUtility
                                         {
                                             if (e > s)
                                             {
-                                                IsExecuting = false;
                                                 CmdResponseData = msg.ToString();
+                                                IsExecuting = false;
                                                 msg.Clear();
                                             }
                                         }
@@ -263,6 +269,7 @@ namespace PritaLia.SerialPortUtility
             // at once is collected and a stale one is not returned.
             this.IsExecuting = true;
             CmdResponseData = null;
+            _isNewCmd = true;
 
             DateTime startTime = DateTime.Now;
 
@@ -334,6 +341,7 @@ namespace PritaLia.SerialPortUtility
             }
             this.IsExecuting = true;
             CmdResponseData = null;
+            _isNewCmd = true;
 
             DateTime startTime = DateTime.Now;
 
@@ -432,6 +440,7 @@ namespace PritaLia.SerialPortUtility
             }
             this.IsExecuting = true;
             CmdResponseData = null;
+            _isNewCmd = true;
 
             DateTime startTime = DateTime.Now;
 
@@ -485,6 +494,7 @@ namespace PritaLia.SerialPortUtility
             }
             this.IsExecuting = true;
             CmdResponseData = null;
+            _isNewCmd = true;
 
            
             _logUtil.Info("ExecutLongCMD", cmd);
@@ -520,6 +530,7 @@ namespace PritaLia.SerialPortUtility
         }
         string CmdType = null;
         string CmdResponseData = null;
+        bool _isNewCmd = false;
 
         public bool GetCMDStatus(string cmdType,string data, out string[] cmdStatus, out Dictionary<string, string> cmdParameter)
         {
@@ -535,7 +546,7 @@ namespace PritaLia.SerialPortUtility
 
                 cmdStatus = info.Split(new char[] { ',' });
 
-                if (cmdStatus[0].ToUpper() == this.CmdType.ToUpper())
+                if (cmdStatus[0].ToUpper() == cmdType.ToUpper())
                 {
                     if (cmdStatus[1].ToUpper() == "OK" || (cmdStatus[0].ToUpper() == "CMD" && cmdStatus[2].ToUpper() == "OK"))
                     {
@@ -564,7 +575,7 @@ namespace PritaLia.SerialPortUtility
 
                 cmdStatus = info.Split(new char[] { ',' });
 
-                if (cmdStatus[0].ToUpper() == this.CmdType.ToUpper())
+                if (cmdStatus[0].ToUpper() == cmdType.ToUpper())
                 {
                     if (cmdStatus[1].ToUpper() == "OK" || (cmdStatus[0].ToUpper() == "CMD" && cmdStatus[2].ToUpper() == "OK"))
                     {

@@ -28,10 +28,12 @@ namespace PritaLia.WpfControls
 
                 // Elapsed runs on a thread-pool thread, not the UI thread, so the close has to be
                 // sent through the window's Dispatcher.
-                var timer = new System.Timers.Timer(3000) { Enabled = true };
+                // It fires once and is released with the close.
+                var timer = new System.Timers.Timer(3000) { AutoReset = false, Enabled = true };
                 timer.Elapsed += new System.Timers.ElapsedEventHandler(
                     (sender, e) =>
                     {
+                        timer.Dispose();
                         if (toast == null)
                         {
                             return;

@@ -93,11 +93,11 @@ namespace PritaLia.SerialPortUtility.Protocol
                 // The two length bytes are read as hex digits in base 16, so 01 0A gives 266.
                 int packageLength = Convert.ToInt32(BitConverter.ToString(data, startIndex + BeginMark.Length, FixedHeaderLength - BeginMark.Length).Replace("-", ""), 16);
 
-                // The check includes startIndex, so skipped leading bytes count toward
-                // MaxPackageLength. An oversize frame drops all remaining input.
-                if (startIndex + FixedHeaderLength + packageLength>MaxPackageLength)
+                // An oversize header is not a frame: parsing resumes after its 0x40.
+                if (FixedHeaderLength + packageLength>MaxPackageLength)
                 {
                     _Buffer = null;
+                    Subcontracting(BytesUtil.CloneRange(data, startIndex + 1, data.Length - startIndex - 1), ref refData);
                     return;
                 }
 
