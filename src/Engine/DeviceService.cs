@@ -200,7 +200,7 @@ namespace PritaLia.Engine
                                 // Type is split on '_'. Part 0 selects the model and part 2
                                 // selects the LoRaWAN band; parts 1 and 3 are never read. For
                                 // example, "tag08b_x_EU868_y" gives TAG08B and EU868.
-                                string[] types = param["Type"].ToString().Split('_');
+                                string[] types = param["Type"].Split('_');
                                 if (types == null || types.Length != 4)
                                 {
                                     _Device.DType = DeviceType.Unknown;
@@ -265,13 +265,13 @@ namespace PritaLia.Engine
                             if (param.ContainsKey("Ver"))
                             {
                                 // The firmware version is kept as text and is not parsed.
-                                _Device.FirmwareVersion = param["Ver"].ToString();
+                                _Device.FirmwareVersion = param["Ver"];
                             }
                             if (param.ContainsKey("IMEI"))
                             {
                                 // DeviceID starts out as the IMEI, and CheckEquipment compares
                                 // later IMEI replies against it.
-                                _Device.DeviceID = param["IMEI"].ToString();
+                                _Device.DeviceID = param["IMEI"];
                             }
                             // The cached instance itself is returned, not a copy.
                             return _Device;
@@ -319,7 +319,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("IMEI"))
                             {
-                                string devID = param["IMEI"].ToString();
+                                string devID = param["IMEI"];
                                 // The IMEI is compared only when a DeviceID is stored; a blank
                                 // stored ID lets any IMEI pass. The config readers overwrite
                                 // DeviceID with the "ID" field of the "#D500" reply, so after a
@@ -334,7 +334,7 @@ namespace PritaLia.Engine
                             // An enabled debugging flag fails the check just as a different device
                             // does. GetDeviceConfig and SetDeviceConfig report both cases as
                             // UserReplacementDevice.
-                            if (param.ContainsKey("Debugging") && param["Debugging"].ToString() == "Enable")
+                            if (param.ContainsKey("Debugging") && param["Debugging"] == "Enable")
                             {
                                 return false;
                             }
@@ -716,7 +716,7 @@ namespace PritaLia.Engine
                     {
                         if (param.ContainsKey("ID"))
                         {
-                            deviceConfig.DeviceID = param["ID"].Replace(" ", "").ToString();
+                            deviceConfig.DeviceID = param["ID"].Replace(" ", "");
                         }
                         ret = true;
                     }
@@ -748,7 +748,7 @@ namespace PritaLia.Engine
                                 // A non-numeric Per value is swallowed. HeartbeatInterval keeps
                                 // its previous value and the step still counts as success, because
                                 // only the reply status decides that.
-                                deviceConfig.HeartbeatInterval = Convert.ToInt32(param["Per"].ToString());
+                                deviceConfig.HeartbeatInterval = Convert.ToInt32(param["Per"]);
                             }
                         }
                         catch (Exception) { }
@@ -787,7 +787,7 @@ namespace PritaLia.Engine
                             // previous values.
                             deviceConfig.TempCalibration = -1000;
                             deviceConfig.HumidityCalibration = -1000;
-                            if (param["Mode"].ToString() == "01")
+                            if (param["Mode"] == "01")
                             {
                                 try
                                 {
@@ -797,7 +797,7 @@ namespace PritaLia.Engine
                                         // becomes 1.5 and "-0.8C" becomes -0.8. This model reads
                                         // no humidity offset, so HumidityCalibration stays at
                                         // -1000 whenever Mode was present.
-                                        deviceConfig.TempCalibration = param["TempCal"].ToString().Replace("+", "")
+                                        deviceConfig.TempCalibration = param["TempCal"].Replace("+", "")
                                             .Replace("C", "").ToDouble();
                                     }
                                 }
@@ -836,19 +836,19 @@ namespace PritaLia.Engine
                                 deviceConfig.EU868 = new string[4];
                                 if (param.ContainsKey("freq1"))
                                 {
-                                    deviceConfig.EU868[0] = param["freq1"].ToString();
+                                    deviceConfig.EU868[0] = param["freq1"];
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.EU868[1] = param["freq2"].ToString();
+                                    deviceConfig.EU868[1] = param["freq2"];
                                 }
                                 if (param.ContainsKey("freq3"))
                                 {
-                                    deviceConfig.EU868[2] = param["freq3"].ToString();
+                                    deviceConfig.EU868[2] = param["freq3"];
                                 }
                                 if (param.ContainsKey("RX2freq"))
                                 {
-                                    deviceConfig.EU868[3] = param["RX2freq"].ToString();
+                                    deviceConfig.EU868[3] = param["RX2freq"];
                                 }
                             }
                             else if (deviceConfig.LoRaWan == LoRaWanType.CN470)
@@ -863,7 +863,7 @@ namespace PritaLia.Engine
                                     // other than exactly eight pieces leaves slots 0 to 7 null;
                                     // two spaces between values, for example, produce an empty
                                     // piece and a count of nine.
-                                    string[] values = param["Channel"].ToString().Trim().Split(' ');
+                                    string[] values = param["Channel"].Trim().Split(' ');
                                     if (values != null && values.Length == 8)
                                     {
                                         for (int i = 0; i < 8; i++)
@@ -874,7 +874,7 @@ namespace PritaLia.Engine
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.CN470[8] = param["freq2"].ToString();
+                                    deviceConfig.CN470[8] = param["freq2"];
                                 }
                             }
                             else if (deviceConfig.LoRaWan == LoRaWanType.US915)
@@ -882,7 +882,7 @@ namespace PritaLia.Engine
                                 deviceConfig.US915 = new string[9];
                                 if (param.ContainsKey("Channel"))
                                 {
-                                    string[] values = param["Channel"].ToString().Trim().Split(' ');
+                                    string[] values = param["Channel"].Trim().Split(' ');
                                     if (values != null && values.Length == 8)
                                     {
                                         for (int i = 0; i < 8; i++)
@@ -893,7 +893,7 @@ namespace PritaLia.Engine
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.US915[8] = param["freq2"].ToString();
+                                    deviceConfig.US915[8] = param["freq2"];
                                 }
                             }
 
@@ -922,7 +922,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.AppEUI = param["Val"].ToString();
+                                deviceConfig.AppEUI = param["Val"];
                             }
                             ret = true;
                         }
@@ -947,7 +947,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.AppKey = param["Val"].ToString();
+                                deviceConfig.AppKey = param["Val"];
                             }
                             ret = true;
                         }
@@ -1253,7 +1253,7 @@ namespace PritaLia.Engine
                         {
                             // The ID with spaces removed replaces the stored DeviceID, as in the
                             // TAG07 reader.
-                            deviceConfig.DeviceID = param["ID"].Replace(" ", "").ToString();
+                            deviceConfig.DeviceID = param["ID"].Replace(" ", "");
                         }
                         ret = true;
                     }
@@ -1282,7 +1282,7 @@ namespace PritaLia.Engine
                             {
                                 // A Per value that cannot be converted keeps the previous
                                 // interval, and the step still succeeds.
-                                deviceConfig.HeartbeatInterval = Convert.ToInt32(param["Per"].ToString());
+                                deviceConfig.HeartbeatInterval = Convert.ToInt32(param["Per"]);
                             }
                         }
                         catch (Exception) { }
@@ -1317,13 +1317,13 @@ namespace PritaLia.Engine
                             // checked.
                             deviceConfig.TempCalibration = -1000;
                             deviceConfig.HumidityCalibration = -1000;
-                            if (param["Mode"].ToString() == "01")
+                            if (param["Mode"] == "01")
                             {
                                 try
                                 {
                                     if (param.ContainsKey("TempCal"))
                                     {
-                                        deviceConfig.TempCalibration = param["TempCal"].ToString().Replace("+", "")
+                                        deviceConfig.TempCalibration = param["TempCal"].Replace("+", "")
                                             .Replace("C", "").ToDouble();
                                     }
 
@@ -1332,7 +1332,7 @@ namespace PritaLia.Engine
                                     // -1000. "+3%" becomes 3.
                                     if (param.ContainsKey("RhCal"))
                                     {
-                                        deviceConfig.HumidityCalibration = param["RhCal"].ToString().Replace("+", "")
+                                        deviceConfig.HumidityCalibration = param["RhCal"].Replace("+", "")
                                             .Replace("%", "").ToDouble();
                                     }
                                 }
@@ -1370,19 +1370,19 @@ namespace PritaLia.Engine
                                 deviceConfig.EU868 = new string[4];
                                 if (param.ContainsKey("freq1"))
                                 {
-                                    deviceConfig.EU868[0] = param["freq1"].ToString();
+                                    deviceConfig.EU868[0] = param["freq1"];
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.EU868[1] = param["freq2"].ToString();
+                                    deviceConfig.EU868[1] = param["freq2"];
                                 }
                                 if (param.ContainsKey("freq3"))
                                 {
-                                    deviceConfig.EU868[2] = param["freq3"].ToString();
+                                    deviceConfig.EU868[2] = param["freq3"];
                                 }
                                 if (param.ContainsKey("RX2freq"))
                                 {
-                                    deviceConfig.EU868[3] = param["RX2freq"].ToString();
+                                    deviceConfig.EU868[3] = param["RX2freq"];
                                 }
                             }
                             else if (deviceConfig.LoRaWan == LoRaWanType.CN470)
@@ -1392,7 +1392,7 @@ namespace PritaLia.Engine
                                 {
                                     // Exactly eight space-separated values are required, or slots
                                     // 0 to 7 stay null.
-                                    string[] values = param["Channel"].ToString().Trim().Split(' ');
+                                    string[] values = param["Channel"].Trim().Split(' ');
                                     if (values != null && values.Length == 8)
                                     {
                                         for (int i = 0; i < 8; i++)
@@ -1403,7 +1403,7 @@ namespace PritaLia.Engine
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.CN470[8] = param["freq2"].ToString();
+                                    deviceConfig.CN470[8] = param["freq2"];
                                 }
                             }
                             else if (deviceConfig.LoRaWan == LoRaWanType.US915)
@@ -1411,7 +1411,7 @@ namespace PritaLia.Engine
                                 deviceConfig.US915 = new string[9];
                                 if (param.ContainsKey("Channel"))
                                 {
-                                    string[] values = param["Channel"].ToString().Trim().Split(' ');
+                                    string[] values = param["Channel"].Trim().Split(' ');
                                     if (values != null && values.Length == 8)
                                     {
                                         for (int i = 0; i < 8; i++)
@@ -1422,7 +1422,7 @@ namespace PritaLia.Engine
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.US915[8] = param["freq2"].ToString();
+                                    deviceConfig.US915[8] = param["freq2"];
                                 }
                             }
 
@@ -1449,7 +1449,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.AppEUI = param["Val"].ToString();
+                                deviceConfig.AppEUI = param["Val"];
                             }
                             ret = true;
                         }
@@ -1474,7 +1474,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.AppKey = param["Val"].ToString();
+                                deviceConfig.AppKey = param["Val"];
                             }
                             ret = true;
                         }
@@ -1760,7 +1760,7 @@ namespace PritaLia.Engine
                         if (param.ContainsKey("ID"))
                         {
                             // The ID with spaces removed overwrites DeviceID.
-                            deviceConfig.DeviceID = param["ID"].Replace(" ", "").ToString();
+                            deviceConfig.DeviceID = param["ID"].Replace(" ", "");
                         }
                         ret = true;
                     }
@@ -1787,7 +1787,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Per"))
                             {
-                                deviceConfig.HeartbeatInterval = Convert.ToInt32(param["Per"].ToString());
+                                deviceConfig.HeartbeatInterval = Convert.ToInt32(param["Per"]);
                             }
                         }
                         catch (Exception) { }
@@ -1822,21 +1822,21 @@ namespace PritaLia.Engine
                             if (param.ContainsKey("Mode"))
                             {
                                 // Mode "01" enables the alarms; any other value disables them.
-                                deviceConfig.IsOpenTempRH = param["Mode"].ToString() == "01" ? true : false;
+                                deviceConfig.IsOpenTempRH = param["Mode"] == "01" ? true : false;
                             }
                             if (param.ContainsKey("TempH"))
                             {
-                                deviceConfig.HT = param["TempH"].ToString().ToDouble();
+                                deviceConfig.HT = param["TempH"].ToDouble();
                             }
                             if (param.ContainsKey("TempL"))
                             {
-                                deviceConfig.LT = param["TempL"].ToString().ToDouble();
+                                deviceConfig.LT = param["TempL"].ToDouble();
                             }
                             if (param.ContainsKey("Per"))
                             {
                                 // Per here is the alarm interval, separate from the heartbeat
                                 // interval read with sub-code 02.
-                                deviceConfig.TempRhInterval = Convert.ToInt32(param["Per"].ToString());
+                                deviceConfig.TempRhInterval = Convert.ToInt32(param["Per"]);
                             }
                         }
                         catch (Exception) { }
@@ -1871,7 +1871,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.BuzzerTime = Convert.ToInt32(param["Val"].ToString());
+                                deviceConfig.BuzzerTime = Convert.ToInt32(param["Val"]);
                             }
                         }
                         catch (Exception) { }
@@ -1902,13 +1902,13 @@ namespace PritaLia.Engine
                             // temperature offset is parsed for this model.
                             deviceConfig.TempCalibration = -1000;
                             deviceConfig.HumidityCalibration = -1000;
-                            if (param["Mode"].ToString() == "01")
+                            if (param["Mode"] == "01")
                             {
                                 try
                                 {
                                     if (param.ContainsKey("TempCal"))
                                     {
-                                        deviceConfig.TempCalibration = param["TempCal"].ToString().Replace("+", "")
+                                        deviceConfig.TempCalibration = param["TempCal"].Replace("+", "")
                                             .Replace("C", "").ToDouble();
                                     }
                                 }
@@ -1944,19 +1944,19 @@ namespace PritaLia.Engine
                                 deviceConfig.EU868 = new string[4];
                                 if (param.ContainsKey("freq1"))
                                 {
-                                    deviceConfig.EU868[0] = param["freq1"].ToString();
+                                    deviceConfig.EU868[0] = param["freq1"];
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.EU868[1] = param["freq2"].ToString();
+                                    deviceConfig.EU868[1] = param["freq2"];
                                 }
                                 if (param.ContainsKey("freq3"))
                                 {
-                                    deviceConfig.EU868[2] = param["freq3"].ToString();
+                                    deviceConfig.EU868[2] = param["freq3"];
                                 }
                                 if (param.ContainsKey("RX2freq"))
                                 {
-                                    deviceConfig.EU868[3] = param["RX2freq"].ToString();
+                                    deviceConfig.EU868[3] = param["RX2freq"];
                                 }
                             }
                             else if (deviceConfig.LoRaWan == LoRaWanType.CN470)
@@ -1964,7 +1964,7 @@ namespace PritaLia.Engine
                                 deviceConfig.CN470 = new string[9];
                                 if (param.ContainsKey("Channel"))
                                 {
-                                    string[] values = param["Channel"].ToString().Trim().Split(' ');
+                                    string[] values = param["Channel"].Trim().Split(' ');
                                     if (values != null && values.Length == 8)
                                     {
                                         for (int i = 0; i < 8; i++)
@@ -1975,7 +1975,7 @@ namespace PritaLia.Engine
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.CN470[8] = param["freq2"].ToString();
+                                    deviceConfig.CN470[8] = param["freq2"];
                                 }
                             }
                             else if (deviceConfig.LoRaWan == LoRaWanType.US915)
@@ -1983,7 +1983,7 @@ namespace PritaLia.Engine
                                 deviceConfig.US915 = new string[9];
                                 if (param.ContainsKey("Channel"))
                                 {
-                                    string[] values = param["Channel"].ToString().Trim().Split(' ');
+                                    string[] values = param["Channel"].Trim().Split(' ');
                                     if (values != null && values.Length == 8)
                                     {
                                         for (int i = 0; i < 8; i++)
@@ -1994,7 +1994,7 @@ namespace PritaLia.Engine
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.US915[8] = param["freq2"].ToString();
+                                    deviceConfig.US915[8] = param["freq2"];
                                 }
                             }
 
@@ -2021,7 +2021,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.AppEUI = param["Val"].ToString();
+                                deviceConfig.AppEUI = param["Val"];
                             }
                             ret = true;
                         }
@@ -2046,7 +2046,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.AppKey = param["Val"].ToString();
+                                deviceConfig.AppKey = param["Val"];
                             }
                             ret = true;
                         }
@@ -2374,7 +2374,7 @@ namespace PritaLia.Engine
                     {
                         if (param.ContainsKey("ID"))
                         {
-                            deviceConfig.DeviceID = param["ID"].Replace(" ", "").ToString();
+                            deviceConfig.DeviceID = param["ID"].Replace(" ", "");
                         }
                         ret = true;
                     }
@@ -2401,7 +2401,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Per"))
                             {
-                                deviceConfig.HeartbeatInterval = Convert.ToInt32(param["Per"].ToString());
+                                deviceConfig.HeartbeatInterval = Convert.ToInt32(param["Per"]);
                             }
                         }
                         catch (Exception) { }
@@ -2431,29 +2431,29 @@ namespace PritaLia.Engine
                             if (param.ContainsKey("Mode"))
                             {
                                 // "01" enables the alarms; anything else disables them.
-                                deviceConfig.IsOpenTempRH = param["Mode"].ToString() == "01" ? true : false;
+                                deviceConfig.IsOpenTempRH = param["Mode"] == "01" ? true : false;
                             }
                             if (param.ContainsKey("TempH"))
                             {
-                                deviceConfig.HT = param["TempH"].ToString().ToDouble();
+                                deviceConfig.HT = param["TempH"].ToDouble();
                             }
                             if (param.ContainsKey("TempL"))
                             {
-                                deviceConfig.LT = param["TempL"].ToString().ToDouble();
+                                deviceConfig.LT = param["TempL"].ToDouble();
                             }
                             // RhH and RhL map to HH and LH. They share the single try, so a
                             // failure on an earlier field leaves them unchanged.
                             if (param.ContainsKey("RhH"))
                             {
-                                deviceConfig.HH = param["RhH"].ToString().ToDouble();
+                                deviceConfig.HH = param["RhH"].ToDouble();
                             }
                             if (param.ContainsKey("RhL"))
                             {
-                                deviceConfig.LH = param["RhL"].ToString().ToDouble();
+                                deviceConfig.LH = param["RhL"].ToDouble();
                             }
                             if (param.ContainsKey("Per"))
                             {
-                                deviceConfig.TempRhInterval = Convert.ToInt32(param["Per"].ToString());
+                                deviceConfig.TempRhInterval = Convert.ToInt32(param["Per"]);
                             }
                         }
                         catch (Exception) { }
@@ -2486,7 +2486,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.BuzzerTime = Convert.ToInt32(param["Val"].ToString());
+                                deviceConfig.BuzzerTime = Convert.ToInt32(param["Val"]);
                             }
                         }
                         catch (Exception) { }
@@ -2515,13 +2515,13 @@ namespace PritaLia.Engine
                         {
                             deviceConfig.TempCalibration = -1000;
                             deviceConfig.HumidityCalibration = -1000;
-                            if (param["Mode"].ToString() == "01")
+                            if (param["Mode"] == "01")
                             {
                                 try
                                 {
                                     if (param.ContainsKey("TempCal"))
                                     {
-                                        deviceConfig.TempCalibration = param["TempCal"].ToString().Replace("+", "")
+                                        deviceConfig.TempCalibration = param["TempCal"].Replace("+", "")
                                             .Replace("C", "").ToDouble();
                                     }
 
@@ -2529,7 +2529,7 @@ namespace PritaLia.Engine
                                     // throwing; "+3%" becomes 3.
                                     if (param.ContainsKey("RhCal"))
                                     {
-                                        deviceConfig.HumidityCalibration = param["RhCal"].ToString().Replace("+", "")
+                                        deviceConfig.HumidityCalibration = param["RhCal"].Replace("+", "")
                                             .Replace("%", "").ToDouble();
                                     }
                                 }
@@ -2565,19 +2565,19 @@ namespace PritaLia.Engine
                                 deviceConfig.EU868 = new string[4];
                                 if (param.ContainsKey("freq1"))
                                 {
-                                    deviceConfig.EU868[0] = param["freq1"].ToString();
+                                    deviceConfig.EU868[0] = param["freq1"];
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.EU868[1] = param["freq2"].ToString();
+                                    deviceConfig.EU868[1] = param["freq2"];
                                 }
                                 if (param.ContainsKey("freq3"))
                                 {
-                                    deviceConfig.EU868[2] = param["freq3"].ToString();
+                                    deviceConfig.EU868[2] = param["freq3"];
                                 }
                                 if (param.ContainsKey("RX2freq"))
                                 {
-                                    deviceConfig.EU868[3] = param["RX2freq"].ToString();
+                                    deviceConfig.EU868[3] = param["RX2freq"];
                                 }
                             }
                             else if (deviceConfig.LoRaWan == LoRaWanType.CN470)
@@ -2585,7 +2585,7 @@ namespace PritaLia.Engine
                                 deviceConfig.CN470 = new string[9];
                                 if (param.ContainsKey("Channel"))
                                 {
-                                    string[] values = param["Channel"].ToString().Trim().Split(' ');
+                                    string[] values = param["Channel"].Trim().Split(' ');
                                     if (values != null && values.Length == 8)
                                     {
                                         for (int i = 0; i < 8; i++)
@@ -2596,7 +2596,7 @@ namespace PritaLia.Engine
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.CN470[8] = param["freq2"].ToString();
+                                    deviceConfig.CN470[8] = param["freq2"];
                                 }
                             }
                             else if (deviceConfig.LoRaWan == LoRaWanType.US915)
@@ -2604,7 +2604,7 @@ namespace PritaLia.Engine
                                 deviceConfig.US915 = new string[9];
                                 if (param.ContainsKey("Channel"))
                                 {
-                                    string[] values = param["Channel"].ToString().Trim().Split(' ');
+                                    string[] values = param["Channel"].Trim().Split(' ');
                                     if (values != null && values.Length == 8)
                                     {
                                         for (int i = 0; i < 8; i++)
@@ -2615,7 +2615,7 @@ namespace PritaLia.Engine
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.US915[8] = param["freq2"].ToString();
+                                    deviceConfig.US915[8] = param["freq2"];
                                 }
                             }
 
@@ -2642,7 +2642,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.AppEUI = param["Val"].ToString();
+                                deviceConfig.AppEUI = param["Val"];
                             }
                             ret = true;
                         }
@@ -2667,7 +2667,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.AppKey = param["Val"].ToString();
+                                deviceConfig.AppKey = param["Val"];
                             }
                             ret = true;
                         }
@@ -3018,7 +3018,7 @@ namespace PritaLia.Engine
                         {
                             // As in the other readers, this overwrites the DeviceID that
                             // CheckEquipment compares against.
-                            deviceConfig.DeviceID = param["ID"].Replace(" ", "").ToString();
+                            deviceConfig.DeviceID = param["ID"].Replace(" ", "");
                         }
                         ret = true;
                     }
@@ -3045,7 +3045,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Per"))
                             {
-                                deviceConfig.HeartbeatInterval = Convert.ToInt32(param["Per"].ToString());
+                                deviceConfig.HeartbeatInterval = Convert.ToInt32(param["Per"]);
                             }
                         }
                         catch (Exception) { }
@@ -3075,19 +3075,19 @@ namespace PritaLia.Engine
                             if (param.ContainsKey("Mode"))
                             {
                                 // "01" enables the alarms; any other value disables them.
-                                deviceConfig.IsOpenTempRH = param["Mode"].ToString() == "01" ? true : false;
+                                deviceConfig.IsOpenTempRH = param["Mode"] == "01" ? true : false;
                             }
                             if (param.ContainsKey("TempH"))
                             {
-                                deviceConfig.HT = param["TempH"].ToString().ToDouble();
+                                deviceConfig.HT = param["TempH"].ToDouble();
                             }
                             if (param.ContainsKey("TempL"))
                             {
-                                deviceConfig.LT = param["TempL"].ToString().ToDouble();
+                                deviceConfig.LT = param["TempL"].ToDouble();
                             }
                             if (param.ContainsKey("Per"))
                             {
-                                deviceConfig.TempRhInterval = Convert.ToInt32(param["Per"].ToString());
+                                deviceConfig.TempRhInterval = Convert.ToInt32(param["Per"]);
                             }
                         }
                         catch (Exception) { }
@@ -3120,7 +3120,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.BuzzerTime = Convert.ToInt32(param["Val"].ToString());
+                                deviceConfig.BuzzerTime = Convert.ToInt32(param["Val"]);
                             }
                         }
                         catch (Exception) { }
@@ -3151,13 +3151,13 @@ namespace PritaLia.Engine
                             // parsed.
                             deviceConfig.TempCalibration = -1000;
                             deviceConfig.HumidityCalibration = -1000;
-                            if (param["Mode"].ToString() == "01")
+                            if (param["Mode"] == "01")
                             {
                                 try
                                 {
                                     if (param.ContainsKey("TempCal"))
                                     {
-                                        deviceConfig.TempCalibration = param["TempCal"].ToString().Replace("+", "")
+                                        deviceConfig.TempCalibration = param["TempCal"].Replace("+", "")
                                             .Replace("C", "").ToDouble();
                                     }
                                 }
@@ -3189,11 +3189,11 @@ namespace PritaLia.Engine
                         if (param.ContainsKey("channel1"))
                         {
                             // "00" gives 0; any other value, including an unexpected one, gives 1.
-                            deviceConfig.SensorTypeT1 = param["channel1"].ToString() == "00" ? 0 : 1;
+                            deviceConfig.SensorTypeT1 = param["channel1"] == "00" ? 0 : 1;
                         }
                         if (param.ContainsKey("channel2"))
                         {
-                            deviceConfig.SensorTypeT2 = param["channel2"].ToString() == "00" ? 0 : 1;
+                            deviceConfig.SensorTypeT2 = param["channel2"] == "00" ? 0 : 1;
                         }
                         ret = true;
                     }
@@ -3435,7 +3435,7 @@ namespace PritaLia.Engine
                         if (param.ContainsKey("ID"))
                         {
                             // The ID with spaces removed overwrites DeviceID here as well.
-                            deviceConfig.DeviceID = param["ID"].Replace(" ", "").ToString();
+                            deviceConfig.DeviceID = param["ID"].Replace(" ", "");
                         }
                         ret = true;
                     }
@@ -3462,7 +3462,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Per"))
                             {
-                                deviceConfig.HeartbeatInterval = Convert.ToInt32(param["Per"].ToString());
+                                deviceConfig.HeartbeatInterval = Convert.ToInt32(param["Per"]);
                             }
                         }
                         catch (Exception) { }
@@ -3494,31 +3494,31 @@ namespace PritaLia.Engine
                             if (param.ContainsKey("Mode"))
                             {
                                 // "01" enables the analog alarms; any other value disables them.
-                                deviceConfig.IsOpenAV = param["Mode"].ToString() == "01" ? true : false;
+                                deviceConfig.IsOpenAV = param["Mode"] == "01" ? true : false;
                             }
                             // HighAI and LowAI map to HV and LV.
                             if (param.ContainsKey("HighAI"))
                             {
-                                deviceConfig.HV = param["HighAI"].ToString().ToDouble();
+                                deviceConfig.HV = param["HighAI"].ToDouble();
                             }
                             if (param.ContainsKey("LowAI"))
                             {
-                                deviceConfig.LV = param["LowAI"].ToString().ToDouble();
+                                deviceConfig.LV = param["LowAI"].ToDouble();
                             }
 
                             // HighMA and LowMA map to HA and LA.
                             if (param.ContainsKey("HighMA"))
                             {
-                                deviceConfig.HA = param["HighMA"].ToString().ToDouble();
+                                deviceConfig.HA = param["HighMA"].ToDouble();
                             }
                             if (param.ContainsKey("LowMA"))
                             {
-                                deviceConfig.LA = param["LowMA"].ToString().ToDouble();
+                                deviceConfig.LA = param["LowMA"].ToDouble();
                             }
                             if (param.ContainsKey("Per"))
                             {
                                 // Per here is the analog alarm interval.
-                                deviceConfig.AVInterval = Convert.ToInt32(param["Per"].ToString());
+                                deviceConfig.AVInterval = Convert.ToInt32(param["Per"]);
                             }
                         }
                         catch (Exception) { }
@@ -3551,7 +3551,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.BuzzerTime = Convert.ToInt32(param["Val"].ToString());
+                                deviceConfig.BuzzerTime = Convert.ToInt32(param["Val"]);
                             }
                         }
                         catch (Exception) { }
@@ -3582,7 +3582,7 @@ namespace PritaLia.Engine
                             // checked.
                             deviceConfig.VCalibration = -1000;
                             deviceConfig.ACalibration = -1000;
-                            if (param["Mode"].ToString() == "01")
+                            if (param["Mode"] == "01")
                             {
                                 try
                                 {
@@ -3592,11 +3592,11 @@ namespace PritaLia.Engine
                                     // stays at -1000.
                                     if (param.ContainsKey("AI Cal"))
                                     {
-                                        deviceConfig.VCalibration = param["AI Cal"].ToString().Replace("+", "").ToDouble();
+                                        deviceConfig.VCalibration = param["AI Cal"].Replace("+", "").ToDouble();
                                     }
                                     if (param.ContainsKey("MA Cal"))
                                     {
-                                        deviceConfig.ACalibration = param["MA Cal"].ToString().Replace("+", "").ToDouble();
+                                        deviceConfig.ACalibration = param["MA Cal"].Replace("+", "").ToDouble();
                                     }
                                 }
                                 catch (Exception) { }
@@ -3631,19 +3631,19 @@ namespace PritaLia.Engine
                                 deviceConfig.EU868 = new string[4];
                                 if (param.ContainsKey("freq1"))
                                 {
-                                    deviceConfig.EU868[0] = param["freq1"].ToString();
+                                    deviceConfig.EU868[0] = param["freq1"];
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.EU868[1] = param["freq2"].ToString();
+                                    deviceConfig.EU868[1] = param["freq2"];
                                 }
                                 if (param.ContainsKey("freq3"))
                                 {
-                                    deviceConfig.EU868[2] = param["freq3"].ToString();
+                                    deviceConfig.EU868[2] = param["freq3"];
                                 }
                                 if (param.ContainsKey("RX2freq"))
                                 {
-                                    deviceConfig.EU868[3] = param["RX2freq"].ToString();
+                                    deviceConfig.EU868[3] = param["RX2freq"];
                                 }
                             }
                             else if (deviceConfig.LoRaWan == LoRaWanType.CN470)
@@ -3651,7 +3651,7 @@ namespace PritaLia.Engine
                                 deviceConfig.CN470 = new string[9];
                                 if (param.ContainsKey("Channel"))
                                 {
-                                    string[] values = param["Channel"].ToString().Trim().Split(' ');
+                                    string[] values = param["Channel"].Trim().Split(' ');
                                     if (values != null && values.Length == 8)
                                     {
                                         for (int i = 0; i < 8; i++)
@@ -3662,7 +3662,7 @@ namespace PritaLia.Engine
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.CN470[8] = param["freq2"].ToString();
+                                    deviceConfig.CN470[8] = param["freq2"];
                                 }
                             }
                             else if (deviceConfig.LoRaWan == LoRaWanType.US915)
@@ -3670,7 +3670,7 @@ namespace PritaLia.Engine
                                 deviceConfig.US915 = new string[9];
                                 if (param.ContainsKey("Channel"))
                                 {
-                                    string[] values = param["Channel"].ToString().Trim().Split(' ');
+                                    string[] values = param["Channel"].Trim().Split(' ');
                                     if (values != null && values.Length == 8)
                                     {
                                         for (int i = 0; i < 8; i++)
@@ -3681,7 +3681,7 @@ namespace PritaLia.Engine
                                 }
                                 if (param.ContainsKey("freq2"))
                                 {
-                                    deviceConfig.US915[8] = param["freq2"].ToString();
+                                    deviceConfig.US915[8] = param["freq2"];
                                 }
                             }
 
@@ -3708,7 +3708,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.AppEUI = param["Val"].ToString();
+                                deviceConfig.AppEUI = param["Val"];
                             }
                             ret = true;
                         }
@@ -3733,7 +3733,7 @@ namespace PritaLia.Engine
                         {
                             if (param.ContainsKey("Val"))
                             {
-                                deviceConfig.AppKey = param["Val"].ToString();
+                                deviceConfig.AppKey = param["Val"];
                             }
                             ret = true;
                         }
@@ -4061,7 +4061,7 @@ namespace PritaLia.Engine
             catch (Exception ex)
             {
                 // A failure inside Helper.Dispose is only logged; Dispose itself never throws.
-                _logUtil.Error(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message.ToString());
+                _logUtil.Error(System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message);
             }
         }
     }

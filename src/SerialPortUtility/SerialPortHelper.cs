@@ -693,7 +693,7 @@ namespace PritaLia.SerialPortUtility
                     }
                     catch (Exception ex)
                     {
-                        _logUtil.Error(MethodBase.GetCurrentMethod().Name, ex.Message.ToString());
+                        _logUtil.Error(MethodBase.GetCurrentMethod().Name, ex.Message);
                     }
                 }
             }
