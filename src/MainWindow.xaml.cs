@@ -50,7 +50,7 @@ namespace PritaLia
 
             // AppSettings["Language"] must be present; a missing key gives null and ToUpper throws
             // during construction.
-            if (ConfigurationManager.AppSettings["Language"].ToUpper() == "en-US".ToUpper())
+            if (ConfigurationManager.AppSettings["Language"].ToUpper() == "EN-US")
             {
                 this.FontFamily = new FontFamily("Arial");
             }

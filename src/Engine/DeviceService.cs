@@ -205,34 +205,34 @@ namespace PritaLia.Engine
                                 {
                                     _Device.DType = DeviceType.Unknown;
                                 }
-                                // Both sides are upper-cased, so the match ignores case: "tag07",
+                                // The prefix is upper-cased, so the match ignores case: "tag07",
                                 // "TAG07" and "Tag07" all give TAG07.
-                                else if (types[0].ToUpper() == "tag07".ToUpper())
+                                else if (types[0].ToUpper() == "TAG07")
                                 {
                                     _Device.DType = DeviceType.TAG07;
                                 }
-                                else if (types[0].ToUpper() == "tag07b".ToUpper())
+                                else if (types[0].ToUpper() == "TAG07B")
                                 {
                                     _Device.DType = DeviceType.TAG07B;
                                 }
-                                else if (types[0].ToUpper() == "tag08".ToUpper())
+                                else if (types[0].ToUpper() == "TAG08")
                                 {
                                     _Device.DType = DeviceType.TAG08;
                                 }
-                                else if (types[0].ToUpper() == "tag08b".ToUpper())
+                                else if (types[0].ToUpper() == "TAG08B")
                                 {
                                     _Device.DType = DeviceType.TAG08B;
                                 }
-                                else if (types[0].ToUpper() == "tag08l".ToUpper())
+                                else if (types[0].ToUpper() == "TAG08L")
                                 {
                                     _Device.DType = DeviceType.TAG08L;
                                 }
-                                else if (types[0].ToUpper() == "tag09".ToUpper())
+                                else if (types[0].ToUpper() == "TAG09")
                                 {
                                     _Device.DType = DeviceType.TAG09;
                                 }
-                                else if (types[0].ToUpper() == "dtu01".ToUpper()
-                                    || types[0].ToUpper() == "tag11".ToUpper())
+                                else if (types[0].ToUpper() == "DTU01"
+                                    || types[0].ToUpper() == "TAG11")
                                 {
                                     _Device.DType = DeviceType.TAG11;
                                 }
@@ -249,15 +249,15 @@ namespace PritaLia.Engine
                                 // None, the readers skip the channel, EUI and AppKey queries, and
                                 // the writers use the "*06" clock form.
                                 _Device.LoRaWan = LoRaWanType.None;
-                                if (types.Length == 4 && types[2].ToUpper() == "CN470".ToUpper())
+                                if (types.Length == 4 && types[2].ToUpper() == "CN470")
                                 {
                                     _Device.LoRaWan = LoRaWanType.CN470;
                                 }
-                                else if (types.Length == 4 && types[2].ToUpper() == "EU868".ToUpper())
+                                else if (types.Length == 4 && types[2].ToUpper() == "EU868")
                                 {
                                     _Device.LoRaWan = LoRaWanType.EU868;
                                 }
-                                else if (types.Length == 4 && types[2].ToUpper() == "US915".ToUpper())
+                                else if (types.Length == 4 && types[2].ToUpper() == "US915")
                                 {
                                     _Device.LoRaWan = LoRaWanType.US915;
                                 }
