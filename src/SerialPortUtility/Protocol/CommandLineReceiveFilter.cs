@@ -38,7 +38,7 @@ namespace PritaLia.SerialPortUtility.Protocol
 
                     List<string> datas = new List<string>();
 
-                    Subcontracting(sData,ref datas);
+                    SplitPackets(sData,ref datas);
 
                     return datas;
                 }
@@ -59,7 +59,7 @@ namespace PritaLia.SerialPortUtility.Protocol
         /// </summary>
         /// <param name="data"></param>
         /// <param name="refData"></param>
-        private void Subcontracting(string data,ref List<string> refData)
+        private void SplitPackets(string data,ref List<string> refData)
         {
             try
             {
@@ -80,7 +80,7 @@ namespace PritaLia.SerialPortUtility.Protocol
 
                 if ((pos + EndMark.Length) < data.Length)
                 {
-                    Subcontracting(data.Substring(pos + EndMark.Length), ref refData);
+                    SplitPackets(data.Substring(pos + EndMark.Length), ref refData);
                 }
             }
             catch (Exception ex)

@@ -52,12 +52,12 @@ namespace PritaLia.SerialPortUtility.Protocol
                         Array.Copy(data, 0, sData, _Buffer.Length, data.Length);
                     }
 
-                    // Cleared before parsing. Subcontracting sets it again only when a frame is
+                    // Cleared before parsing. SplitPackets sets it again only when a frame is
                     // incomplete.
                     _Buffer = null;
 
                     List<byte[]> datas = new List<byte[]>();
-                    Subcontracting(sData, ref datas);
+                    SplitPackets(sData, ref datas);
 
                     return datas;
 
@@ -75,7 +75,7 @@ namespace PritaLia.SerialPortUtility.Protocol
         /// </summary>
         /// <param name="data"></param>
         /// <param name="refData"></param>
-        private void Subcontracting(byte[] data,ref List<byte[]> refData)
+        private void SplitPackets(byte[] data,ref List<byte[]> refData)
         {
             try
             {
@@ -97,7 +97,7 @@ namespace PritaLia.SerialPortUtility.Protocol
                 if (FixedHeaderLength + packageLength>MaxPackageLength)
                 {
                     _Buffer = null;
-                    Subcontracting(BytesUtil.CloneRange(data, startIndex + 1, data.Length - startIndex - 1), ref refData);
+                    SplitPackets(BytesUtil.CloneRange(data, startIndex + BeginMark.Length, data.Length - startIndex - BeginMark.Length), ref refData);
                     return;
                 }
 
@@ -113,7 +113,7 @@ namespace PritaLia.SerialPortUtility.Protocol
                 startIndex = startIndex + FixedHeaderLength + packageLength;
                 if (startIndex < data.Length)
                 {
-                    Subcontracting(BytesUtil.CloneRange(data, startIndex, data.Length - startIndex), ref refData);
+                    SplitPackets(BytesUtil.CloneRange(data, startIndex, data.Length - startIndex), ref refData);
                 }
 
             }
