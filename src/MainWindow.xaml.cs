@@ -648,15 +648,6 @@ namespace PritaLia
                 imgDeviceType.Source = new BitmapImage(new Uri("pack://application:,,,/Resources/Images/Device/" + deviceType + ".png", UriKind.Absolute));
             }
 
-            // strs is filled with the values 5 to 20 and then "Auto", but nothing in this method
-            // reads it.
-            string[] strs = new string[17];
-            for (int i = 0; i < 16; i++)
-            {
-                strs[i] = (5 + i).ToString() ;
-            }
-            strs[16] = "Auto";
-
             // Every optional row is hidden first and then only the rows for this device type are
             // shown, so rows from a previously connected type never stay visible.
             layout_APPEUI.Visibility = Visibility.Hidden;
@@ -969,7 +960,7 @@ namespace PritaLia
                 // The returned config is the same object as _Config, not a copy, so every field
                 // set below changes the cached config even when validation later returns null;
                 // OnSetDeviceConfig redraws the form from this object after a successful save.
-                if (_Config == null) { return null; ; }
+                if (_Config == null) { return null; }
 
                 DeviceConfig config = _Config;
                 config.SensorTypeT1 = 0;
